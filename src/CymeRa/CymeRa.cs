@@ -1,4 +1,3 @@
-using ASCOM.Interface;
 using STelescopeDef;
 using System.Security.Permissions; //New for V4
 using System.Runtime.Remoting;

@@ -34,7 +34,7 @@ namespace CymeRa
             TestConnection();
 		}
 
-        private bool AlreadyTried = false;
+        private static bool AlreadyTried = false;
         private string TestConnMess = "";
         private void TestConnection() //This will set a variable up so we know if we can connect or not!
         {
@@ -83,8 +83,8 @@ namespace CymeRa
             }
 
             // A channel can be registered only once per AppDomain; registering it again throws.
-            // AlreadyTried is per instance while remoteScope is static, so a second instance
-            // registers again, and the catch below then sets remoteScope to null.
+            // AlreadyTried is static like remoteScope, so a later instance skips the registration
+            // and reuses OldRemoteScope.
             if (!AlreadyTried)
             {
                 try
@@ -405,12 +405,10 @@ namespace CymeRa
             {
                 if (remoteScope != null)
                 {
-                    // The Az/Al values are passed to SyncToCoordinates as the first and second
-                    // argument, in that order; there is no separate alt-az sync call on the remote
-                    // side.
+                    // Azimuth first, then altitude, as ISTelescope.SyncToAltAz takes them.
                     remoteScope.Busy = true;
                     remoteScope.eMessage = "";
-                    remoteScope.SyncToCoordinates(Az, Al);
+                    remoteScope.SyncToAltAz(Az, Al);
                 }
                 else
                 { return; }
@@ -819,10 +817,9 @@ namespace CymeRa
 
 		}
 
-		private System.DateTime myUTCDate = System.DateTime.Now;
+		private System.DateTime myUTCDate = System.DateTime.UtcNow;
 		/// <summary>
-		/// With no server, the date is kept locally; it starts as local time from DateTime.Now, not
-		/// UTC.
+		/// With no server, the date is kept locally; it starts as UTC from DateTime.UtcNow.
 		/// </summary>
 		public System.DateTime UTCDate
 		{
