@@ -209,17 +209,9 @@ namespace CymeRaExe
 
         public int Park()
         {
-            lock (sync)
-            {
-                if (atPark)
-                    return 0;
-                slewFrame = 2;
-                goal1 = parkAz;
-                goal2 = parkAlt;
-                atHome = false;
-            }
-            while (Slewing)
-                Thread.Sleep(20);
+            if (atPark)
+                return 0;
+            Slew(2, parkAz, parkAlt);
             atPark = true;
             Tracking = false;
             return 0;
