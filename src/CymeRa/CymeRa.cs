@@ -89,7 +89,7 @@ namespace CymeRa
             }
             catch
             {
-                // A second failure is ignored, so the caller is never told the command was lost.
+                // A second failure is thrown to the caller, so a lost command is not silent.
                 try //If it fails once just try it again!
                 {//We are appending to the command file!
                     StreamWriter sw = File.AppendText(Utils.HomeDir + "FCommands.txt");
@@ -97,7 +97,7 @@ namespace CymeRa
                     sw.Close();
                 }
                 catch //Now it must have failed for a reason other than contention!
-                { return;}
+                { throw; }
             }
 
         }
@@ -124,7 +124,7 @@ namespace CymeRa
                     sw.Close();
                 }
                 catch //Now it must have failed for a reason other than contention!
-                { return; }
+                { throw; }
             }
         }
 
@@ -241,9 +241,15 @@ namespace CymeRa
 
                 if (File.Exists(Utils.HomeDir + "FPosition.txt"))
                 {
-                    // Unlike IsMoving, the open is not wrapped in a try, so a sharing conflict
-                    // with the writer throws to the caller.
-                    StreamReader sr = File.OpenText(Utils.HomeDir + "FPosition.txt");
+                    // As in IsMoving, a sharing conflict with the writer returns the last known
+                    // position.
+                    StreamReader sr;
+                    try
+                    {
+                        sr = File.OpenText(Utils.HomeDir + "FPosition.txt");
+                    }
+                    catch
+                    { return iPosition; }
                     String Line;
                     Line = sr.ReadLine();
                     if (Line != null)
@@ -251,8 +257,8 @@ namespace CymeRa
                         try
                         {//Try the conversion!
                             dtemp = Convert.ToDouble(Line);
-                            // Millimetres become steps: 2.5 mm becomes 25000. The cast below
-                            // truncates, and more than about 214748 mm overflows int.
+                            // Millimetres become steps: 2.5 mm becomes 25000. The result is
+                            // rounded, and more than about 214748 mm overflows int.
                             dtemp = 10000 * dtemp;
                         }
                         catch
@@ -264,7 +270,7 @@ namespace CymeRa
 
                     sr.Close();
                 }
-                iPosition = (int)dtemp;
+                iPosition = (int)Math.Round(dtemp);
                 return iPosition;
             }
         }

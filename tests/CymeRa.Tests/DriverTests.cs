@@ -270,6 +270,10 @@ namespace CymeRa.Tests
             focuser.Halt();
             WaitFor(() => !focuser.IsMoving);
             Assert.InRange(focuser.Position, start + 5001, start + 54999);
+
+            int halted = focuser.Position;
+            using (File.Open(Utils.HomeDir + "FPosition.txt", FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.Equal(halted, focuser.Position);
         }
 
         // With no server the driver's proxy is gone for the rest of the process: these come last.
