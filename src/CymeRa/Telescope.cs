@@ -192,13 +192,11 @@ namespace CymeRa
                 }
                 else
                 {
-                    // The offline values 0 to 3 match the driveSidereal, driveLunar, driveSolar
-                    // and driveKing constants in Utils.
                     TRateslimit = new double[4];
-                    TRateslimit[0] = 0;
-                    TRateslimit[1] = 1;
-                    TRateslimit[2] = 2;
-                    TRateslimit[3] = 3;
+                    TRateslimit[0] = Utils.driveSidereal;
+                    TRateslimit[1] = Utils.driveLunar;
+                    TRateslimit[2] = Utils.driveSolar;
+                    TRateslimit[3] = Utils.driveKing;
                 }
 				TRates.Add (TRateslimit[0]);
 				TRates.Add (TRateslimit[1]);
