@@ -44,9 +44,8 @@ namespace CymeRa
             bTempCompAvailable = false;
             dTemperature = 10.0;
 
-            System.DateTime curTime = System.DateTime.Now;
             // Starts the 1.2 s window that IsMoving reports as moving right after a Move.
-            TimeStamp = curTime.Ticks;
+            TimeStamp = DateTime.Now.Ticks;
         }
 
         //
@@ -69,8 +68,7 @@ namespace CymeRa
                 return;
 
             LogFunctionCall("Move=" + position.ToString(), Instance);
-            DateTime curTime = System.DateTime.Now;
-            TimeStamp = curTime.Ticks;
+            TimeStamp = DateTime.Now.Ticks;
             double dPos;
             // The step count is converted to millimetres for the command file: 25000 steps gives
             // MoveTo=2.5. ToString uses the current culture, so a comma can appear as the decimal
@@ -144,11 +142,10 @@ namespace CymeRa
                 LogFunctionCall("IsMoving.Get ", Instance);
 
 
-                System.DateTime curTime = System.DateTime.Now;
-                long CurTimeTicks = curTime.Ticks - TimeStamp;
+                long ElapsedTicks = DateTime.Now.Ticks - TimeStamp;
                 // 12,000,000 ticks of 100 ns is 1.2 s. For that long after a Move, moving is
                 // reported without reading the file, which gives the controller time to update it.
-                if (CurTimeTicks < 12000000)
+                if (ElapsedTicks < 12000000)
                 {//1.2 seconds
                     bIsMoving = true;
                     return true;

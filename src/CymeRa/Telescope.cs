@@ -53,7 +53,7 @@ namespace CymeRa
             // attempt follows.
             if ((cmdServer==null) || (cmdServer.Length == 0))
             {
-                Process newCmdServer = new Process(); //We will try to start CymeRaExe.exe, use default telescope
+                //We will try to start CymeRaExe.exe, use default telescope
                 try
                 {
                     // The process is started by file name under HomeDir; if no process by that
@@ -63,11 +63,10 @@ namespace CymeRa
                     cmdServer = Process.GetProcessesByName("CymeRaExe");
                     if (cmdServer.Length > 0)
                     {
-                        newCmdServer = cmdServer[0];
                         // Waits up to 9 s for the new process to become idle, then 2 s more before
                         // connecting, so the remoting server has time to listen. Both waits block
                         // the caller.
-                        newCmdServer.WaitForInputIdle(9000);
+                        cmdServer[0].WaitForInputIdle(9000);
                         System.Threading.Thread.Sleep(2000);
                     }
                 }
