@@ -1459,11 +1459,11 @@ namespace CymeRa
 		internal const int driveLunar = 1;
 		internal const int driveSolar = 2;
 		internal const int driveKing = 3;
-		private static string s = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+		private static string CommonFilesDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
 		/// <summary>
 		/// HomeDir ends with a backslash, and every file name is added straight onto it.
 		/// </summary>
-		internal static string HomeDir = s + "\\ASCOM\\Telescope\\CymeRa\\";
+		internal static string HomeDir = CommonFilesDir + "\\ASCOM\\Telescope\\CymeRa\\";
 		internal static string Version = "0.38";
 	}
 
