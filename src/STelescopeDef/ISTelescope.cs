@@ -2,11 +2,11 @@ using System;
 
 namespace STelescopeDef
 {
-	// '' <summary>
-	// '' This interface represents an abstracted telescope object between the user and real telescope driver.
-	// '' All function defined in ASCOM are also defined here verbatim, and similar behavior should be expected.
-	// '' The funcitons between the 'proprietary functions' and the ASCOM funcitons define the expanded functionality between the software and the telescope.
-	// '' </summary>
+	/// <summary>
+	/// This interface represents an abstracted telescope object between the user and real telescope driver.
+	/// All function defined in ASCOM are also defined here verbatim, and similar behavior should be expected.
+	/// The functions between the 'proprietary functions' and the ASCOM functions define the expanded functionality between the software and the telescope.
+	/// </summary>
 	public interface ISTelescope
 	{
 
@@ -22,16 +22,13 @@ namespace STelescopeDef
 
 		int LoadStarSync(double RightAscension, double Declination);
 
-        /// <summary>
-        /// Per-member comments cover only what the shown declarations show; no behaviour is fixed
-        /// here beyond the signatures.
-        /// </summary>
         double RotatorAngle { get; set; }
 
-          /// <summary>
-          /// Settable message text; nothing here says when it is filled or cleared.
-          /// </summary>
-          string eMessage { get; set; }
+		/// <summary>
+		/// The control program's error text for the last command. The driver clears it before a
+		/// command and throws it as an exception when it holds more than one character.
+		/// </summary>
+		string eMessage { get; set; }
 
 		#endregion
 
@@ -118,7 +115,7 @@ namespace STelescopeDef
 		void MoveAxis(int Axis, double dps);
 
 		/// <summary>
-		/// Busy is settable here, unlike the read-only state flags around it.
+		/// Set by the driver before a command; the control program clears it when the command is done.
 		/// </summary>
 		bool Busy { get; set; }
 
