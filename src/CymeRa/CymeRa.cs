@@ -88,14 +88,10 @@ namespace CymeRa
             catch
             {
                 // A second failure is thrown to the caller, so a lost command is not silent.
-                try //If it fails once just try it again!
-                {//We are appending to the command file!
-                    StreamWriter sw = File.AppendText(Utils.HomeDir + "FCommands.txt");
-                    sw.WriteLine("MoveTo=" + dPos.ToString());
-                    sw.Close();
-                }
-                catch //Now it must have failed for a reason other than contention!
-                { throw; }
+                //If it fails once just try it again! We are appending to the command file!
+                StreamWriter sw = File.AppendText(Utils.HomeDir + "FCommands.txt");
+                sw.WriteLine("MoveTo=" + dPos.ToString());
+                sw.Close();
             }
 
         }
@@ -115,14 +111,10 @@ namespace CymeRa
             }
             catch
             {
-                try //If it fails once just try it again!
-                {//We are appending to the command file!
-                    StreamWriter sw = File.AppendText(Utils.HomeDir + "FCommands.txt");
-                    sw.WriteLine("Halt");
-                    sw.Close();
-                }
-                catch //Now it must have failed for a reason other than contention!
-                { throw; }
+                //If it fails once just try it again! We are appending to the command file!
+                StreamWriter sw = File.AppendText(Utils.HomeDir + "FCommands.txt");
+                sw.WriteLine("Halt");
+                sw.Close();
             }
         }
 
